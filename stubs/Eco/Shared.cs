@@ -27,6 +27,7 @@ namespace Eco.Shared.Utils
         private readonly List<Action<T>> listeners = new();
 
         public void Add(Action<T> listener) { lock (listeners) listeners.Add(listener); }
+        public void Clear() { lock (listeners) listeners.Clear(); }
 
         public void Invoke(T arg)
         {
