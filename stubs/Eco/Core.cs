@@ -29,7 +29,6 @@ namespace Eco.Core.Utils
         public static Result LocalizeStr(string message, bool success) => new(success, Localizer.DoStr(message).ToString());
 
         public static implicit operator bool(Result result) => result?.Success ?? false;
-        public override string ToString() => Message;
     }
 
     /// <summary>Tracks the queries running now, so that a query made again inside itself shows as reentrant.</summary>
