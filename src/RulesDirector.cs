@@ -50,8 +50,9 @@ namespace Eco.Welbeto.Rules
         /// </summary>
         public static string LoadAssignTextuals(Entities.TextualResource textual)
         {
-            if (!File.Exists(textual.NameFullPath)) { File.WriteAllText(textual.NameFullPath, textual.Resource); }
-            string text = File.ReadAllText(textual.NameFullPath);
+            string text = textual.Resource;
+            if (File.Exists(textual.NameFullPath)) { text = File.ReadAllText(textual.NameFullPath); }
+            else { File.WriteAllText(textual.NameFullPath, text); }
             switch (textual.Id)
             {
                 case Entities.TextualType.rules: RulesText = text; break;
