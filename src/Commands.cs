@@ -318,10 +318,14 @@ namespace Eco.Welbeto.Rules
                 if (await Welbeto.Helpers.Awaitable.ConfirmBoxAsync(user, FormattableStringFactory.Create(textConfirm, user.Name)))
                 {
                     // The id is added to the in-memory list before the list is saved. If the
-                    // commit fails, the player counts as accepted until restart. There is no
-                    // duplicate check here; the earlier HasAcceptedRules guard is the only one.
-                    RulesDirector.UsersAccepted.ListUsers.Add(user.Id);
-                    RulesDirector.CommitAcceptanceStorage(RulesDirector.UsersAccepted);
+                    // commit fails, the player counts as accepted until restart. The add and the
+                    // save share the save lock, and the id is added only once, as another dialog
+                    // may have been confirmed since the HasAcceptedRules guard.
+                    lock (RulesDirector.configSaveLock)
+                    {
+                        if (!Helpers.HasAcceptedRules(user)) { RulesDirector.UsersAccepted.ListUsers.Add(user.Id); }
+                        RulesDirector.CommitAcceptanceStorage(RulesDirector.UsersAccepted);
+                    }
                     Welbeto.Helpers.Chat.SendPlayerConf(user, succeeded);
                     // The player may have disconnected while the dialog was open, so being online
                     // is checked again before showing the OK box.

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Threading.Tasks;
 using Eco.EM.Framework.Groups;
 using Eco.Gameplay.Auth;
@@ -167,6 +168,17 @@ namespace Tests
             Assert.Contains("[Ann] ok box: <color=yellow>Acceptance succeeded!", Output);
             Assert.Contains("[Watcher] chat (General): Ann has accepted server rules.", Output);
             Assert.DoesNotContain(watcher.Id, RulesDirector.UsersAccepted.ListUsers);
+
+            // Bob confirms two dialogs that were open at the same time: he is stored once.
+            var bob = Login("Bob");
+            Console.SetIn(new YesWhenBothOpen(() => Output.Split("[Bob] confirm box").Length == 3));
+            await Task.WhenAll(Task.Run(() => Commands.WelbetoRulesAccept(bob)), Task.Run(() => Commands.WelbetoRulesAccept(bob)));
+            Assert.Equal(1, RulesDirector.UsersAccepted.ListUsers.Count(id => id == bob.Id));
+        }
+
+        private sealed class YesWhenBothOpen(Func<bool> bothOpen) : TextReader
+        {
+            public override string ReadLine() { SpinWait.SpinUntil(bothOpen, 5000); return "yes"; }
         }
 
         [Fact]
