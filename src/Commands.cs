@@ -76,7 +76,7 @@ namespace Eco.Welbeto.Rules
         }
 
         [ChatSubCommand("welbetoRules", "Sets prevented action for Server Rules module.", "rules-prevent", ChatAuthorizationLevel.Admin)]
-        public static void WelbetoRulesReload(User user, string preventedAction, bool enabled)
+        public static void WelbetoRulesPrevent(User user, string preventedAction, bool enabled)
         {
             var identifier = "rules-prevent";
             // All whitespace is stripped before matching, so "chop ping" matches "chopping". Case

@@ -90,12 +90,12 @@ namespace Tests
         public void PreventSetsTheNamedActionIgnoringSpaceAndCase()
         {
             var admin = Login("Admin", true);
-            Commands.WelbetoRulesReload(admin, " Lit tering ", true);
-            Commands.WelbetoRulesReload(admin, "CLAIMING", true);
+            Commands.WelbetoRulesPrevent(admin, " Lit tering ", true);
+            Commands.WelbetoRulesPrevent(admin, "CLAIMING", true);
             var saved = SavedConfig;
             Assert.Equal((false, false, true, true), (saved.PreventChopping, saved.PreventMining, saved.PreventClaiming, saved.PreventLittering));
 
-            Commands.WelbetoRulesReload(admin, "swimming", true);
+            Commands.WelbetoRulesPrevent(admin, "swimming", true);
             Assert.Contains("[Admin] error: rules-prevent: Unable to find swimming.", Output);
         }
 
