@@ -186,42 +186,41 @@ namespace Eco.Welbeto.Rules
         {
             // This takes a reference to the live config, not a snapshot. A concurrent change can
             // show up partway through the listing.
-            var confConf = RulesDirector.RulesConfig;
+            var config = RulesDirector.RulesConfig;
             StringBuilder sb = new();
 
             // The numbers passed with each row are column spacing passed to TextDisplayColumn.
             // They differ per row, presumably to line up labels of different lengths.
-            string col1 = Welbeto.Helpers.Display.TextDisplayColumn("<size=24>" + "<u>" + "Setting name" + "</u>" + "</size>", 5, "<size=24>" + "<u>" + "Status" + "</u>" + "</size>");
-            string col1V1 = Welbeto.Helpers.Textual.LocalizeStr(nameof(confConf.RulesEnabled));
-            string col1V2 = Welbeto.Helpers.Textual.LocalizeStr(nameof(confConf.InformEveryone));
-            string col1V3 = Welbeto.Helpers.Textual.LocalizeStr(nameof(confConf.PreventClaiming));
-            string col1V4 = Welbeto.Helpers.Textual.LocalizeStr(nameof(confConf.PreventChopping));
-            string col1V5 = Welbeto.Helpers.Textual.LocalizeStr(nameof(confConf.PreventMining));
-            string col1V6 = Welbeto.Helpers.Textual.LocalizeStr(nameof(confConf.PreventLittering));
-            string col1V7 = Welbeto.Helpers.Textual.LocalizeStr(nameof(confConf.AllowStarterCamp));
-            string col1V8 = Welbeto.Helpers.Textual.LocalizeStr(nameof(confConf.RulesWindowTitle));
-            string col1V66 = Welbeto.Helpers.Textual.LocalizeStr(nameof(confConf.PasswordEnabled));
-            string col1V65 = Welbeto.Helpers.Textual.LocalizeStr(nameof(confConf.Password));
-            string col1V9 = Welbeto.Helpers.Textual.LocalizeStr("viewable only inside the file.");
+            string header = Welbeto.Helpers.Display.TextDisplayColumn("<size=24>" + "<u>" + "Setting name" + "</u>" + "</size>", 5, "<size=24>" + "<u>" + "Status" + "</u>" + "</size>");
+            string rulesEnabledLabel = Welbeto.Helpers.Textual.LocalizeStr(nameof(config.RulesEnabled));
+            string informEveryoneLabel = Welbeto.Helpers.Textual.LocalizeStr(nameof(config.InformEveryone));
+            string preventClaimingLabel = Welbeto.Helpers.Textual.LocalizeStr(nameof(config.PreventClaiming));
+            string preventChoppingLabel = Welbeto.Helpers.Textual.LocalizeStr(nameof(config.PreventChopping));
+            string preventMiningLabel = Welbeto.Helpers.Textual.LocalizeStr(nameof(config.PreventMining));
+            string preventLitteringLabel = Welbeto.Helpers.Textual.LocalizeStr(nameof(config.PreventLittering));
+            string allowStarterCampLabel = Welbeto.Helpers.Textual.LocalizeStr(nameof(config.AllowStarterCamp));
+            string windowTitleLabel = Welbeto.Helpers.Textual.LocalizeStr(nameof(config.RulesWindowTitle));
+            string passwordEnabledLabel = Welbeto.Helpers.Textual.LocalizeStr(nameof(config.PasswordEnabled));
+            string passwordLabel = Welbeto.Helpers.Textual.LocalizeStr(nameof(config.Password));
+            string passwordNote = Welbeto.Helpers.Textual.LocalizeStr("viewable only inside the file.");
 
-            _ = sb.AppendLine(col1);
+            _ = sb.AppendLine(header);
             _ = sb.AppendLine();
-            _ = sb.AppendLine(Welbeto.Helpers.Display.TextDisplayColumn(col1V1, 5, "<color=green>" + confConf.RulesEnabled.ToString() + "</color>"));
-            _ = sb.AppendLine(Welbeto.Helpers.Display.TextDisplayColumn(col1V2, 4, "<color=green>" + confConf.InformEveryone.ToString() + "</color>"));
-            _ = sb.AppendLine(Welbeto.Helpers.Display.TextDisplayColumn(col1V3, 4, "<color=green>" + confConf.PreventClaiming.ToString() + "</color>"));
-            _ = sb.AppendLine(Welbeto.Helpers.Display.TextDisplayColumn(col1V4, 4, "<color=green>" + confConf.PreventChopping.ToString() + "</color>"));
-            _ = sb.AppendLine(Welbeto.Helpers.Display.TextDisplayColumn(col1V5, 5, "<color=green>" + confConf.PreventMining.ToString() + "</color>"));
-            _ = sb.AppendLine(Welbeto.Helpers.Display.TextDisplayColumn(col1V6, 4, "<color=green>" + confConf.PreventLittering.ToString() + "</color>"));
-            _ = sb.AppendLine(Welbeto.Helpers.Display.TextDisplayColumn(col1V7, 4, "<color=green>" + confConf.AllowStarterCamp.ToString() + "</color>"));
-            _ = sb.AppendLine(Welbeto.Helpers.Display.TextDisplayColumn(col1V8, 4, "<color=green>" + confConf.RulesWindowTitle.ToString() + "</color>"));
-            _ = sb.AppendLine(Welbeto.Helpers.Display.TextDisplayColumn(col1V66, 4, "<color=green>" + confConf.PasswordEnabled.ToString() + "</color>"));
+            _ = sb.AppendLine(Welbeto.Helpers.Display.TextDisplayColumn(rulesEnabledLabel, 5, "<color=green>" + config.RulesEnabled.ToString() + "</color>"));
+            _ = sb.AppendLine(Welbeto.Helpers.Display.TextDisplayColumn(informEveryoneLabel, 4, "<color=green>" + config.InformEveryone.ToString() + "</color>"));
+            _ = sb.AppendLine(Welbeto.Helpers.Display.TextDisplayColumn(preventClaimingLabel, 4, "<color=green>" + config.PreventClaiming.ToString() + "</color>"));
+            _ = sb.AppendLine(Welbeto.Helpers.Display.TextDisplayColumn(preventChoppingLabel, 4, "<color=green>" + config.PreventChopping.ToString() + "</color>"));
+            _ = sb.AppendLine(Welbeto.Helpers.Display.TextDisplayColumn(preventMiningLabel, 5, "<color=green>" + config.PreventMining.ToString() + "</color>"));
+            _ = sb.AppendLine(Welbeto.Helpers.Display.TextDisplayColumn(preventLitteringLabel, 4, "<color=green>" + config.PreventLittering.ToString() + "</color>"));
+            _ = sb.AppendLine(Welbeto.Helpers.Display.TextDisplayColumn(allowStarterCampLabel, 4, "<color=green>" + config.AllowStarterCamp.ToString() + "</color>"));
+            _ = sb.AppendLine(Welbeto.Helpers.Display.TextDisplayColumn(windowTitleLabel, 4, "<color=green>" + config.RulesWindowTitle.ToString() + "</color>"));
+            _ = sb.AppendLine(Welbeto.Helpers.Display.TextDisplayColumn(passwordEnabledLabel, 4, "<color=green>" + config.PasswordEnabled.ToString() + "</color>"));
             // The password row never shows the value. It shows only a note that it can be read in
             // the file.
-            _ = sb.AppendLine(Welbeto.Helpers.Display.TextDisplayColumn(col1V65, 6, "<i>" + col1V9 + "</i>"));
+            _ = sb.AppendLine(Welbeto.Helpers.Display.TextDisplayColumn(passwordLabel, 6, "<i>" + passwordNote + "</i>"));
 
-            string sb2 = sb.ToString();
             // The panel id includes the user name, so each admin gets their own panel instance.
-            user.Player.OpenCustomPanel("Settings", sb2, "welbeto-rules-settings" + user.Name);
+            user.Player.OpenCustomPanel("Settings", sb.ToString(), "welbeto-rules-settings" + user.Name);
         }
 
         [ChatSubCommand("welbetoRules", "Displays current Rules.", "rules-show", ChatAuthorizationLevel.User)]
