@@ -226,17 +226,15 @@ namespace Eco.Welbeto.Rules
         [ChatSubCommand("welbetoRules", "Displays current Rules.", "rules-show", ChatAuthorizationLevel.User)]
         public static void WelbetoRulesShow(User user)
         {
-            string textualRules = RulesDirector.RulesText;
-            user.Player.OpenCustomPanel(RulesDirector.RulesConfig.RulesWindowTitle, textualRules, "rules-show" + user.Name);
+            user.Player.OpenCustomPanel(RulesDirector.RulesConfig.RulesWindowTitle, RulesDirector.RulesText, "rules-show" + user.Name);
         }
 
         [ChatSubCommand("welbetoRules", "Triggers confirm button for testing.", "rules-showbutton", ChatAuthorizationLevel.Admin)]
         public static void WelbetoRulesShowButton(User user)
         {
-            string textualConfirm = RulesDirector.ConfirmMessage;
             // The confirm text is used as a format string with the user name as argument {0}.
             // Braces in the text file that are not placeholders will break formatting.
-            Helpers.ConfirmBoxStatic(user, FormattableStringFactory.Create(textualConfirm, user.Name));
+            Helpers.ConfirmBoxStatic(user, FormattableStringFactory.Create(RulesDirector.ConfirmMessage, user.Name));
         }
 
         [ChatSubCommand("welbetoRules", "Shows rules acceptance form.", "rules-accept", ChatAuthorizationLevel.User)]
@@ -370,10 +368,9 @@ namespace Eco.Welbeto.Rules
         {
             try
             {
-                string textualDeny = RulesDirector.RulesDeny;
                 // Any exception, such as from a missing Player, is reported as the user being
                 // offline.
-                user.Player.Error(Welbeto.Helpers.Textual.Localize(textualDeny));
+                user.Player.Error(Welbeto.Helpers.Textual.Localize(RulesDirector.RulesDeny));
             }
             catch (Exception)
             {
@@ -386,9 +383,6 @@ namespace Eco.Welbeto.Rules
         {
             try
             {
-                // The discarded read touches the property before it is used, so a failure to get
-                // it lands in the catch below.
-                _ = RulesDirector.RulesNotification;
                 Welbeto.Helpers.Chat.SendPlayerConf(true, user, RulesDirector.RulesNotification);
             }
             catch (Exception)
