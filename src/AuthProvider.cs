@@ -28,17 +28,15 @@ namespace Eco.Welbeto.Rules {
         }
 
         public Result CanPerform(GameAction action) {
-            User u = (action as IUserGameAction)?.Citizen;
-            if (u == null) return Result.Succeeded;
+            User user = (action as IUserGameAction)?.Citizen;
+            if (user == null) return Result.Succeeded;
             // Rule-set denials come before any ownership check, so even owners and developer-tool
             // users are refused what the rules forbid.
-            if (Helpers.ShouldPrevent(RulesDirector.RulesConfig, action, u)) {
+            if (Helpers.ShouldPrevent(RulesDirector.RulesConfig, action, user)) {
                 return NotAuthedRules();
             }
             AccessType accessNeeded = (action as IAuthGameAction)?.AccessNeeded ?? AccessType.None;
             if (accessNeeded == AccessType.None) return Result.Succeeded;
-            User user = (action as IUserGameAction)?.Citizen;
-            if (user == null) return Result.Succeeded;
 
             WorldObject obj = (action as IWorldObjectGameAction)?.WorldObject as WorldObject;
 
