@@ -49,12 +49,11 @@ namespace Eco.Welbeto.Rules
         public static readonly string configAcceptancesFullPath = configAcceptancesPath + Path.DirectorySeparatorChar + configAcceptancesFullName;
         /// <summary>
         /// Each entry pairs a file on disk with the embedded default text used for that resource.
-        /// ShortName does not always match the resource it sits beside.
         /// </summary>
         public static List<Entities.TextualResource> textualResourcesList = new()
         {
-            new Entities.TextualResource() {NameFullPath = confirmFullNamePath, Resource = Properties.Resources.RulesConfirmMessage, Id = Entities.TextualType.confirm, ShortName = "Rules"},
-            new Entities.TextualResource() {NameFullPath = rulesFullNamePath, Resource = Properties.Resources.Rules, Id = Entities.TextualType.rules, ShortName = "RulesConfirmMessage"},
+            new Entities.TextualResource() {NameFullPath = confirmFullNamePath, Resource = Properties.Resources.RulesConfirmMessage, Id = Entities.TextualType.confirm, ShortName = "RulesConfirmMessage"},
+            new Entities.TextualResource() {NameFullPath = rulesFullNamePath, Resource = Properties.Resources.Rules, Id = Entities.TextualType.rules, ShortName = "Rules"},
             new Entities.TextualResource() {NameFullPath = rulesDenyFullNamePath, Resource = Properties.Resources.RulesDenyMessage, Id = Entities.TextualType.deny, ShortName = "RulesDenyMessage"},
             new Entities.TextualResource() {NameFullPath = rulesNotificationFullNamePath, Resource = Properties.Resources.RulesNotification, Id = Entities.TextualType.notification, ShortName = "RulesNotification"},
         };
